@@ -137,6 +137,7 @@ internal static class VehicleDraw
         {
             tractorModel[i].Item1.Dispose();
         }
+        tractorModel.Clear();
 
         arrowModel?.Item1.Dispose();
 
@@ -266,6 +267,12 @@ internal static class VehicleDraw
                     meshShader.SetMatrix4f("model", vehicle.Value.Transform.ToMatrix());
                     meshShader.SetVector4f("albedo", tractorModel[i].Item2.Albedo);
                     RendererCommand.Draw(tractorModel[i].Item1);
+                }
+
+                // The nozzles follow the vehicle drawn.
+                for (int i = 0; i < sprayersTransform.Length; i++)
+                {
+                    ParticleSystem.SetEmitterTransform(sprayersTransform[i].Apply(vehicle.Value.Transform), i);
                 }
             }
         }
