@@ -2,7 +2,6 @@ using System.Numerics;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
-using Avalonia.Interactivity;
 using Avalonia.OpenGL;
 using Avalonia.Themes.Simple;
 using Avalonia.Threading;
@@ -28,6 +27,7 @@ internal sealed class MapWindow : Mapa3DLightComponent
     private static readonly Lazy<Task> started = new Lazy<Task>(StartAvalonia);
     private Silk.NET.OpenGL.GL? gl;
     private TaskCompletionSource? frame;
+    private readonly Pointer mouse = new Pointer(1, PointerType.Mouse, true);
     private byte[] pixels = Array.Empty<byte>();
 
     public Window Window { get; } = new Window { Width = 400, Height = 300 };
@@ -84,11 +84,11 @@ internal sealed class MapWindow : Mapa3DLightComponent
         return new Vector2(FrameWidth / 2f + x * PixelsPerUnit, FrameHeight / 2f - y * PixelsPerUnit);
     }
 
-    public void Press(Vector2 pixel) => RaisePointer(InputElement.PointerPressedEvent, pixel, RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed);
+    public void Press(Vector2 pixel) => RaiseEvent(new PointerPressedEventArgs(this, mouse, this, ToPoint(pixel), 0, new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
 
-    public void Move(Vector2 pixel) => RaisePointer(InputElement.PointerMovedEvent, pixel, RawInputModifiers.LeftMouseButton, PointerUpdateKind.Other);
+    public void Move(Vector2 pixel) => RaiseEvent(new PointerEventArgs(InputElement.PointerMovedEvent, this, mouse, this, ToPoint(pixel), 0, new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.Other), KeyModifiers.None));
 
-    public void Release(Vector2 pixel) => RaisePointer(InputElement.PointerReleasedEvent, pixel, RawInputModifiers.None, PointerUpdateKind.LeftButtonReleased);
+    public void Release(Vector2 pixel) => RaiseEvent(new PointerReleasedEventArgs(this, mouse, this, ToPoint(pixel), 0, new PointerPointProperties(RawInputModifiers.None, PointerUpdateKind.LeftButtonReleased), KeyModifiers.None, MouseButton.Left));
 
     protected override unsafe void OnOpenGlRender(GlInterface gl, int fb)
     {
@@ -110,19 +110,11 @@ internal sealed class MapWindow : Mapa3DLightComponent
     }
 
     /// <summary>
-    /// A mouse event as the window would raise it, at a physical pixel of the control.
+    /// A physical pixel of the control as the window's pointer events give it.
     /// </summary>
-    private void RaisePointer(RoutedEvent routedEvent, Vector2 pixel, RawInputModifiers modifiers, PointerUpdateKind kind)
+    private Point ToPoint(Vector2 pixel)
     {
-        Point position = new Point(pixel.X, pixel.Y) / Window.RenderScaling;
-        Pointer pointer = new Pointer(1, PointerType.Mouse, true);
-        PointerPointProperties properties = new PointerPointProperties(modifiers, kind);
-        PointerEventArgs e = routedEvent == InputElement.PointerPressedEvent
-            ? new PointerPressedEventArgs(this, pointer, this, position, 0, properties, KeyModifiers.None)
-            : routedEvent == InputElement.PointerReleasedEvent
-                ? new PointerReleasedEventArgs(this, pointer, this, position, 0, properties, KeyModifiers.None, MouseButton.Left)
-                : new PointerEventArgs(routedEvent, this, pointer, this, position, 0, properties, KeyModifiers.None);
-        RaiseEvent(e);
+        return new Point(pixel.X, pixel.Y) / Window.RenderScaling;
     }
 
     private static Task StartAvalonia()

@@ -48,6 +48,11 @@ internal static class PolylineMesher
     private const float RoundStep = MathF.PI / 16;
 
     /// <summary>
+    /// The two triangles of a segment's body, from its two start and two end corners.
+    /// </summary>
+    private static readonly uint[] quadIndices = { 0, 1, 2, 2, 1, 3 };
+
+    /// <summary>
     /// Repeated points are skipped; a polyline of one distinct point gives an empty mesh.
     /// </summary>
     public static MesherResult Create(Vector2[] points, float thickness, float sensor, JointStyle jointStyle, EndCapStyle endCapStyle, bool allowOverlap)
@@ -81,7 +86,7 @@ internal static class PolylineMesher
             AddVertex(result, start2, sensor);
             AddVertex(result, end1, sensor);
             AddVertex(result, end2, sensor);
-            foreach (uint index in new uint[] { 0, 1, 2, 2, 1, 3 })
+            foreach (uint index in quadIndices)
                 result.Indices.Append(count + index);
             start1 = nextStart1;
             start2 = nextStart2;
