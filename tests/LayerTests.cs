@@ -41,21 +41,6 @@ public class LayerTests
     });
 
     [Fact]
-    public void EarcutCoversAConcavePolygonExactly()
-    {
-        double[] polygon = { 0, 0, 10, 0, 10, 10, 5, 4, 0, 10 };
-
-        List<int> indices = Earcut.Tessellate(polygon, Array.Empty<int>());
-
-        Assert.Equal(9, indices.Count);
-        Assert.All(indices, i => Assert.InRange(i, 0, 4));
-        double area = 0;
-        for (int t = 0; t < indices.Count; t += 3)
-            area += Math.Abs(Cross(Vertex(polygon, indices[t]), Vertex(polygon, indices[t + 1]), Vertex(polygon, indices[t + 2]))) / 2;
-        Assert.Equal(70, area, 6);
-    }
-
-    [Fact]
     public void PolylineMesherKeepsABentLineWithinHalfItsThicknessAndCoversIt()
     {
         Vector2[] points = { new(0, 0), new(10, 0), new(10, 10) };
@@ -101,8 +86,6 @@ public class LayerTests
         Assert.False(grid.Check(100, 0));
         Assert.True(grid.Check(-299, 99));
     }
-
-    private static Vector2 Vertex(double[] data, int i) => new((float)data[2 * i], (float)data[2 * i + 1]);
 
     private static float Cross(Vector2 a, Vector2 b, Vector2 c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);
 

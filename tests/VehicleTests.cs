@@ -32,6 +32,25 @@ public class VehicleTests
     });
 
     [Fact]
+    public Task PulverizadorSpraysBehindTheNozzlesOfTheVehicleWhereverItGoes() => MapWindow.Run(async map =>
+    {
+        map.IMapa.SetGraphicsType(GraphicsType.Pulverizador);
+        map.IMapa.SetVehicle(1, At(5, 8), true);
+        for (int i = 0; i < 10; i++)
+            await map.NextFrame();
+
+        Assert.Equal((241, 121, 24), map.Pixel(map.ToPixel(5, 11)));
+        Assert.True(SprayPixels(map, 5, 8) > 1000);
+        Assert.Equal(0, SprayPixels(map, 0, 0));
+
+        map.IMapa.SetVehicle(1, At(-5, -4), true);
+        await map.NextFrame();
+
+        Assert.True(SprayPixels(map, -5, -4) > 1000);
+        Assert.Equal(0, SprayPixels(map, 5, 8));
+    });
+
+    [Fact]
     public void ApplyPlacesAChildInItsRotatedTranslatedParent()
     {
         Transform parent = new Transform(new Vector3(5, 5, 0), Quaternion.CreateFromAxisAngle(Vector3.UnitZ, MathF.PI / 2), Vector3.One);
@@ -45,5 +64,17 @@ public class VehicleTests
         Vector3 expected = Vector3.Transform(point, child.ToMatrix() * parent.ToMatrix());
         Assert.True(Vector3.Distance(expected, Vector3.Transform(point, placed.ToMatrix())) < 1e-5f);
         Assert.True(Vector3.Distance(expected, placed.ApplyPoint(point)) < 1e-5f);
+    }
+
+    /// <summary>
+    /// The pixels lighter than the background in the band behind the boom of a sprayer at x, y.
+    /// </summary>
+    private static int SprayPixels(MapWindow map, float x, float y)
+    {
+        int count = 0;
+        for (float dx = -11; dx <= 11; dx += 0.1f)
+            for (float dy = -6; dy <= -1; dy += 0.1f)
+                count += map.Pixel(map.ToPixel(x + dx, y + dy)).R > Background.Item1 ? 1 : 0;
+        return count;
     }
 }
