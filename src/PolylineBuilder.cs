@@ -41,11 +41,12 @@ internal sealed class PolylineBuilder(float thickness, JointStyle jointStyle, fl
         PolySegment poly = new(line, thickness / 2);
         if (lastSegment == null)
         {
-            // The first segment only records its start corners; its geometry is emitted once the
-            // next segment defines the joint.
+            // The first segment records its start corners and is drawn as a temporary quad; its
+            // geometry is emitted once the next segment defines the joint.
             start1 = poly.Edge1.A;
             start2 = poly.Edge2.A;
             lastSegment = poly;
+            PushFake();
         }
         else
         {
@@ -60,14 +61,13 @@ internal sealed class PolylineBuilder(float thickness, JointStyle jointStyle, fl
             PushValue(mesherResult.Vertices, start2, sensor);
             PushValue(mesherResult.Vertices, c1, sensor);
             PushValue(mesherResult.Vertices, c2, sensor);
-            // Indices (0,1,2) and (2,1,3) form the quad as two triangles. The UInt16 cast wraps
-            // once the vertex count passes 65535.
-            mesherResult.Indices.Append((UInt16)count);
-            mesherResult.Indices.Append((UInt16)(count + 1));
-            mesherResult.Indices.Append((UInt16)(count + 2));
-            mesherResult.Indices.Append((UInt16)(count + 2));
-            mesherResult.Indices.Append((UInt16)(count + 1));
-            mesherResult.Indices.Append((UInt16)(count + 3));
+            // Indices (0,1,2) and (2,1,3) form the quad as two triangles.
+            mesherResult.Indices.Append(count);
+            mesherResult.Indices.Append(count + 1);
+            mesherResult.Indices.Append(count + 2);
+            mesherResult.Indices.Append(count + 2);
+            mesherResult.Indices.Append(count + 1);
+            mesherResult.Indices.Append(count + 3);
             start1 = c3;
             start2 = c4;
             lastSegment = poly;
@@ -83,12 +83,12 @@ internal sealed class PolylineBuilder(float thickness, JointStyle jointStyle, fl
         PushValue(mesherResult.Vertices, start2, sensor);
         PushValue(mesherResult.Vertices, lastSegment.Value.Edge1.B, sensor);
         PushValue(mesherResult.Vertices, lastSegment.Value.Edge2.B, sensor);
-        mesherResult.Indices.Append((UInt16)count);
-        mesherResult.Indices.Append((UInt16)(count + 1));
-        mesherResult.Indices.Append((UInt16)(count + 2));
-        mesherResult.Indices.Append((UInt16)(count + 2));
-        mesherResult.Indices.Append((UInt16)(count + 1));
-        mesherResult.Indices.Append((UInt16)(count + 3));
+        mesherResult.Indices.Append(count);
+        mesherResult.Indices.Append(count + 1);
+        mesherResult.Indices.Append(count + 2);
+        mesherResult.Indices.Append(count + 2);
+        mesherResult.Indices.Append(count + 1);
+        mesherResult.Indices.Append(count + 3);
     }
     private void PopFake()
     {

@@ -140,6 +140,7 @@ internal static class VehicleDraw
         tractorModel.Clear();
 
         arrowModel?.Item1.Dispose();
+        sectionModel?.Item1.Dispose();
 
         ParticleSystem.Deinit();
 
@@ -147,6 +148,9 @@ internal static class VehicleDraw
 
         arrow2DVertexArray?.Dispose();
         section2DVertexArray?.Dispose();
+
+        objectShader?.Dispose();
+        meshShader?.Dispose();
     }
 
     /// <summary>

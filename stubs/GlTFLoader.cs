@@ -59,6 +59,7 @@ namespace GlTFLoader.Schema
     public class Accessor
     {
         public int? BufferView { get; set; }
+        public int ByteOffset { get; set; }
         public int Count { get; set; }
         public TypeEnum Type { get; set; }
         public ComponentTypeEnum ComponentType { get; set; }

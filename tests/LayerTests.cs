@@ -1,4 +1,5 @@
 using System.Numerics;
+using Solribex.Apresentacao.Mapa3DLight.Avalonia;
 using Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine;
 using Solribex.Mapa.Mensagens.Mapas.Dados;
 using Solribex.Mathematics.Model.Drawing;
@@ -27,6 +28,11 @@ public class LayerTests
         map.IMapa.AddPolygon(Square(-15, 0, 10), 5);
         map.IMapa.AddPolyline(new PolyLine2D(new Point2D[] { new(-10, -8), new(10, -8) }), 2, 15);
         map.IMapa.AddPoint(new Point2D(10, 5), 4, 25);
+        // A line of more vertices than 16 bits count, 4 to each of its 20000 steps.
+        map.IMapa.AddPolyline(new PolyLine2D(Enumerable.Range(0, 20001).Select(i => new Point2D(-15 + i * 0.0015, 12)).ToArray()), 2, 15);
+        // Lines of no length add nothing.
+        map.IMapa.AddPolyline(new PolyLine2D(new Point2D[] { new(0, 5), new(0, 5) }), 2, 15);
+        map.IMapa.AddPolyline(new PolyLine2D(Array.Empty<Point2D>()), 2, 15);
         await map.NextFrame();
 
         Assert.Equal((200, 40, 40), map.Pixel(map.ToPixel(-10, 5)));
@@ -38,6 +44,7 @@ public class LayerTests
         Assert.Equal((40, 160, 80), map.Pixel(map.ToPixel(10, 5)));
         Assert.Equal(Background, map.Pixel(map.ToPixel(11.8f, 6.8f)));
         Assert.Equal(Background, map.Pixel(map.ToPixel(0, 5)));
+        Assert.Equal((240, 200, 40), map.Pixel(map.ToPixel(14, 12)));
     });
 
     [Fact]
@@ -85,6 +92,37 @@ public class LayerTests
         Assert.Equal(0u, grid.GetIndexOffset(500, 500));
         Assert.False(grid.Check(100, 0));
         Assert.True(grid.Check(-299, 99));
+    }
+
+    [Fact]
+    public void PolylineBuilderDrawsEachSegmentAsItsPointsArrive()
+    {
+        PolylineBuilder builder = new PolylineBuilder(2, PolylineMesher.JointStyle.ROUND, 7);
+        builder.AddPoint(new Vector2(0, 0));
+        builder.AddPoint(new Vector2(10, 0));
+        // The first segment is a quad of four vertices, three floats each.
+        Assert.Equal((12u, 6u), (builder.VerticesCount, builder.IndicesCount));
+
+        // A zigzag of more vertices than 16 bits count; the last quad ends at the last vertex.
+        for (int i = 1; i <= 10000; i++)
+            builder.AddPoint(new Vector2(10 + i % 2, i));
+
+        uint vertexCount = builder.VerticesCount / 3;
+        uint[] indices = builder.Indices.Take((int)builder.IndicesCount).ToArray();
+        Assert.True(vertexCount > 65536);
+        Assert.Equal(vertexCount - 1, indices.Max());
+        Assert.All(indices, i => Assert.True(i < vertexCount));
+    }
+
+    [Fact]
+    public void StaticLayerViewDistanceReadsBackTheWidthThatItDraws()
+    {
+        StaticLayer layer = new StaticLayer(LayerType.VECTOR, 50, 2000, null, null);
+
+        // Three cells each side of the centre cell, 100 wide.
+        layer.ViewDistance = 700;
+
+        Assert.Equal(700, layer.ViewDistance);
     }
 
     private static float Cross(Vector2 a, Vector2 b, Vector2 c) => (b.X - a.X) * (c.Y - a.Y) - (b.Y - a.Y) * (c.X - a.X);

@@ -31,6 +31,10 @@ internal sealed class MapWindow : Mapa3DLightComponent
     private byte[] pixels = Array.Empty<byte>();
 
     public Window Window { get; } = new Window { Width = 400, Height = 300 };
+    /// <summary>
+    /// Runs once with the map's GL context current, after the next frame is drawn.
+    /// </summary>
+    public Action? InContext { get; set; }
     public int FrameWidth { get; private set; }
     public int FrameHeight { get; private set; }
 
@@ -93,6 +97,8 @@ internal sealed class MapWindow : Mapa3DLightComponent
     protected override unsafe void OnOpenGlRender(GlInterface gl, int fb)
     {
         base.OnOpenGlRender(gl, fb);
+        InContext?.Invoke();
+        InContext = null;
         if (frame == null)
             return;
 

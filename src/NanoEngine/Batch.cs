@@ -101,10 +101,10 @@ public unsafe class Batch: IDisposable
         {
             indexBuffer = new IndexBuffer(indexCount * sizeof(int), Buffer.Type.DynamicDraw);
             vertexArray.SetIndexBuffer(indexBuffer);
-            indices = new uint[indexCount]; 
+            indices = GC.AllocateArray<uint>((int)indexCount, pinned: true); 
         }
         
-        vertices = new float[vertexCount * (vertexStride / sizeof(float))]; 
+        vertices = GC.AllocateArray<float>((int)(vertexCount * (vertexStride / sizeof(float))), pinned: true); 
         texturesSlots = new Texture[16];
         slots = new BatchSlot[64];
     }
@@ -122,7 +122,7 @@ public unsafe class Batch: IDisposable
         vertexBuffer = new VertexBuffer(vertexCount * vertexStride, Buffer.Type.DynamicDraw, bufferLayout);
         vertexArray = new VertexArray(primitive);
         vertexArray.AddVertexBuffer(vertexBuffer);
-        vertices = new float[vertexCount * (vertexStride / sizeof(float))];
+        vertices = GC.AllocateArray<float>((int)(vertexCount * (vertexStride / sizeof(float))), pinned: true);
         texturesSlots = new Texture[16];
         slots = new BatchSlot[64];
     }
@@ -135,8 +135,8 @@ public unsafe class Batch: IDisposable
     }
     
     /// <summary>
-    /// The saved pointers outlive the fixed blocks. This relies on the arrays not moving, as Close
-    /// replaces vertices.
+    /// The saved pointers outlive the fixed blocks. This relies on the arrays not moving, so they are
+    /// allocated pinned; Close replaces vertices.
     /// </summary>
     public void Begin()
     {
@@ -272,7 +272,7 @@ public unsafe class Batch: IDisposable
     /// </summary>
     public void AddVertices(void* data, uint size)
     {
-        Debug.Assert(vertexSize + size < maxVertexSize, "Maximo de vertices atigido");
+        Debug.Assert(vertexSize + size <= maxVertexSize, "Maximo de vertices atigido");
         
         System.Buffer.MemoryCopy(data, vertexPtr, maxVertexSize, size);
         vertexPtr += size;
@@ -284,7 +284,7 @@ public unsafe class Batch: IDisposable
     
     public void AddIndices(void* data, uint size)
     {
-        Debug.Assert(indexSize + size < maxIndexSize, "Maximo de indices atigido");
+        Debug.Assert(indexSize + size <= maxIndexSize, "Maximo de indices atigido");
         
         System.Buffer.MemoryCopy(data, indexPtr, maxIndexSize, size);
         indexPtr += size;

@@ -52,7 +52,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 
         /// <summary>
         /// Groups the trackers by type so the report lists each type together. Stack traces are
-        /// always printed, whatever the value of Verbose.
+        /// printed only when Verbose is set.
         /// </summary>
         public static void CheckLeaks()
         {
@@ -74,7 +74,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             {
                 foreach (GPUObject gpuObject in gpuList)
                 {
-                    gpuObject.CheckLeaks(true);
+                    gpuObject.CheckLeaks(Verbose);
                 }
             }
         }

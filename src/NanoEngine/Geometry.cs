@@ -89,12 +89,13 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         }
 
         /// <summary>
-        /// Unknown IDs are ignored. The dirty flags are not set here, so the merged arrays keep the
-        /// removed mesh until another Add or Replace.
+        /// Unknown IDs are ignored.
         /// </summary>
         public void Remove(uint id)
         {
             geometries.Remove(id);
+            recalculateVertices = true;
+            recalculateIndices = true;
         }
 
         /// <summary>

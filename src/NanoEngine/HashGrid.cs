@@ -252,11 +252,14 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 	/// </summary>
 	public void SaveState()
 	{
-		Update();
-
-        foreach (GridCell gridCell in cells)
+		lock (gridLock) // Acquire the lock
 		{
-			gridCell.ImmutableGPUVector!.SaveState();
+			Update();
+
+			foreach (GridCell gridCell in cells)
+			{
+				gridCell.ImmutableGPUVector!.SaveState();
+			}
 		}
 	}
 
@@ -266,12 +269,15 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 	/// </summary>
 	public void RestoreState()
     {
-		foreach(GridCell gridCell in cells)
-        {
-			gridCell.ImmutableGPUVector?.RestoreState();
-        }
+		lock (gridLock) // Acquire the lock
+		{
+			foreach(GridCell gridCell in cells)
+			{
+				gridCell.ImmutableGPUVector?.RestoreState();
+			}
 
-		Update();
+			Update();
+		}
     }
 	
 	/// <summary>

@@ -33,7 +33,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         /// </summary>
         public static void Init(Assembly assembly) {
             if (assembly == null) return;
-            if (assemblyList.Contains(assembly)) return;
+            if (!assemblyList.Add(assembly)) return;
             string[] resources = assembly.GetManifestResourceNames();
             for (int i = 0; i < resources.Length;i++) {
                 // The Avalonia resource bundle is skipped; it is not written to disk as a file.
@@ -70,12 +70,14 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         /// </summary>
         public static FontData LoadFont(string filePath , float fontSize) {
             FontData fontData = new FontData();
-            var data = File.ReadAllBytes(Path.Combine(tempPath, filePath));
+            var bytes = File.ReadAllBytes(Path.Combine(tempPath, filePath));
+            var data = GC.AllocateUninitializedArray<byte>(bytes.Length, pinned: true);
+            bytes.CopyTo(data, 0);
             var info = new StbTrueType.stbtt_fontinfo();
             unsafe {
                 // The fixed block ends right after stbtt_InitFont, but the font info keeps working
-                // from the same byte array. For that reason the array is stored in FontData.Data
-                // along with Info.
+                // from the same byte array. For that reason the array is allocated pinned, so it
+                // never moves, and stored in FontData.Data along with Info.
                 fixed(byte* dataPtr = data) {
                     var iHersla = StbTrueType.stbtt_InitFont(info, dataPtr, 0);
                 }
@@ -99,14 +101,13 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         }
         public static ImageData LoadImage(string filePath) {
             ImageData imageData = new ImageData();
-            var stream = File.OpenRead(Path.Combine(tempPath, filePath));
+            using var stream = File.OpenRead(Path.Combine(tempPath, filePath));
             // Always asks for four channels so that RGBA matches whatever the source image holds.
             var fromImage = ImageResult.FromStream(stream,ColorComponents.RedGreenBlueAlpha);
             imageData.Data = fromImage.Data;
             imageData.Width = (uint)fromImage.Width;
             imageData.Height = (uint)fromImage.Height;
             imageData.ImageFormat = ImageFormat.RGBA;
-            stream.Dispose();
             return imageData;
         }
 
@@ -206,16 +207,17 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                     if (accessor.BufferView.HasValue) {
                         var bufferView = gltf.BufferViews[accessor.BufferView.Value];
                         var bytes = buffers[bufferView.Buffer];
+                        int elementSize = (int)GetComponentCount(accessor.Type) * sizeof(float);
                         if (bufferView.ByteStride != null) {
-                            Debug.WriteLine("Intervaled");
-                            Debug.Assert(false, "Intervaled");
+                            // Interleaved: each element starts ByteStride bytes after the last.
+                            for (int k = 0; k < accessor.Count; k++)
+                                System.Buffer.BlockCopy(bytes, bufferView.ByteOffset + accessor.ByteOffset + k * bufferView.ByteStride.Value, positions, k * elementSize, elementSize);
                         }
                         else
                         {
-                             // Copies ByteLength bytes from the start of the buffer view. The
-                             // accessor's own byteOffset is not added, and the view must fit
-                             // inside the array's size in bytes.
-                             System.Buffer.BlockCopy(bytes,bufferView.ByteOffset,positions,0,bufferView.ByteLength);
+                             // Copies the accessor's own bytes, from its byteOffset within the
+                             // buffer view, so several accessors can share one view.
+                             System.Buffer.BlockCopy(bytes,bufferView.ByteOffset + accessor.ByteOffset,positions,0,positions.Length * sizeof(float));
                         }
                     }
                 }
@@ -228,21 +230,23 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                     {
                         var bufferView = gltf.BufferViews[accessor.BufferView.Value];
                         var bytes = buffers[bufferView.Buffer];
+                        int elementSize = (int)GetComponentCount(accessor.Type) * sizeof(float);
                         if (bufferView.ByteStride != null)
                         {
-                            Debug.WriteLine("Intervaled");
-                            Debug.Assert(false, "Intervaled");
+                            for (int k = 0; k < accessor.Count; k++)
+                                System.Buffer.BlockCopy(bytes, bufferView.ByteOffset + accessor.ByteOffset + k * bufferView.ByteStride.Value, normals, k * elementSize, elementSize);
                         }
                         else
                         {
-                            System.Buffer.BlockCopy(bytes,bufferView.ByteOffset, normals, 0, bufferView.ByteLength);
+                            System.Buffer.BlockCopy(bytes,bufferView.ByteOffset + accessor.ByteOffset, normals, 0, normals.Length * sizeof(float));
                         }
                     }
                 }
 
-                // A mesh without both positions and normals only triggers an assert. In release
-                // builds the loop below then fails on the null array.
-                if (positions == null || normals == null) Debug.Assert(false,"Invalid mesh format");
+                // A mesh without positions only triggers an assert. In release builds the lines
+                // below then fail on the null array. Missing normals are left at zero.
+                if (positions == null) Debug.Assert(false,"Invalid mesh format");
+                normals ??= new float[positions.Length];
 
                 // Positions and normals are read with the same index j, so both are assumed to
                 // hold three floats per vertex and to have the same count.
@@ -269,13 +273,13 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                             // 16-bit indices are widened to uint so that every mesh exposes a
                             // single index type.
                             ushort[] us_indices = new ushort[accessor.Count];
-                            System.Buffer.BlockCopy(bytes, bufferView.ByteOffset, us_indices, 0, bufferView.ByteLength);
+                            System.Buffer.BlockCopy(bytes, bufferView.ByteOffset + accessor.ByteOffset, us_indices, 0, us_indices.Length * sizeof(ushort));
                             indices = us_indices.Select(x => (uint)x).ToArray();
                         }
                         else if (accessor.ComponentType == Accessor.ComponentTypeEnum.UNSIGNED_INT)
                         {
                             indices = new uint[accessor.Count];
-                            System.Buffer.BlockCopy(bytes, bufferView.ByteOffset, indices, 0, bufferView.ByteLength);
+                            System.Buffer.BlockCopy(bytes, bufferView.ByteOffset + accessor.ByteOffset, indices, 0, indices.Length * sizeof(uint));
                         }
                         else
                         {
@@ -401,7 +405,11 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             GPUContext.GL.GetProgram(spo, Silk.NET.OpenGLES.GLEnum.LinkStatus, out int status);
             if (status == 0)
             {
-                throw new Exception("Program failed to link with error: " + GPUContext.GL.GetProgramInfoLog(spo));
+                string infoLog = GPUContext.GL.GetProgramInfoLog(spo);
+                GPUContext.GL.DeleteProgram(spo);
+                GPUContext.GL.DeleteShader(vertexShader);
+                GPUContext.GL.DeleteShader(fragmentShader);
+                throw new Exception("Program failed to link with error: " + infoLog);
             }
             // Once the program is linked, the shader objects can be detached and deleted without
             // affecting it.

@@ -24,13 +24,13 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         public bool IsVisible { get; set; } = true;
         public float ViewDistance {
             get {
-                // Returns the covered width in cells, for example blockDistance 2 with HalfSize 50
-                // gives 200.
-                return blockDistance * hashGrid.HalfSize * 2.0f;
+                // Returns the width that Draw covers, for example blockDistance 2 with HalfSize 50
+                // gives 5 cells of 100, 500.
+                return (2 * blockDistance + 1) * hashGrid.HalfSize * 2.0f;
             }
             set {
-                // This is not the inverse of the getter. For example, value 500 with HalfSize 50
-                // gives ceil(400 / 200) = 2.
+                // The inverse of the getter, rounded up to whole cells. For example, value 500 with
+                // HalfSize 50 gives ceil(400 / 200) = 2.
                 blockDistance = (int)MathF.Ceiling((value - 2.0f * hashGrid.HalfSize) / (4 * hashGrid.HalfSize));
             }
         }
@@ -133,16 +133,18 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         }
 
         public void Add(PolyLine2D polyline,float thickness,float sensor) {
+            if (polyline.Points.Count == 0) return;
             var firstPoint = polyline.Points[0];
 
             var polylineVertices = polyline.Points.Select(p => new Vector2((float)p.X, (float)p.Y)).ToArray();
             var polylineMesh = PolylineMesher.Create(polylineVertices, thickness, sensor, PolylineMesher.JointStyle.ROUND, PolylineMesher.EndCapStyle.ROUND, false);
             var vertices = polylineMesh.Vertices.GetArray().Take((int)polylineMesh.Vertices.Count).ToArray();
+            // A line of one distinct point has no mesh, and HashGrid.Add needs a first vertex.
+            if (vertices.Length == 0) return;
             var indices = polylineMesh.Indices.GetArray().Take((int)polylineMesh.Indices.Count).ToArray();
             uint offset = hashGrid.GetIndexOffset((float)firstPoint.X, (float)firstPoint.Y);
             for (int i = 0; i < indices.Length; i++) {
-                // The cast to ushort wraps any index above 65535.
-                indices[i] = (ushort)(indices[i] + offset);
+                indices[i] = indices[i] + offset;
             }
 
             hashGrid.Add(vertices,indices);
