@@ -121,10 +121,10 @@ internal sealed class CSMapa3DLight : IMapa3DLight, IDisposable
         lock (dataLock)
         {
             vectorLayer.SetShader(vectorShader);
-            vectorLayer.SetBatach(batch);
+            vectorLayer.SetBatch(batch);
             vectorLayer.RestoreState();
             colorLayer.SetShader(colorShader);
-            colorLayer.SetBatach(batch);
+            colorLayer.SetBatch(batch);
             colorLayer.RestoreState();
         }
 

@@ -57,7 +57,7 @@ internal sealed class StaticLayer
         this.shader = shader;
     }
 
-    public void SetBatach(Batch batch)
+    public void SetBatch(Batch batch)
     {
         this.batch = batch;
     }
@@ -129,12 +129,12 @@ internal sealed class StaticLayer
     /// <summary>
     /// The same buffer arrays are overwritten on every call.
     /// </summary>
-    public void Add(Point2D postion, float radius, float sensor)
+    public void Add(Point2D position, float radius, float sensor)
     {
         for (var i = 0; i < this.quadVertices.Length; i += 5)
         {
-            quadVerticesBuffer[i] = this.quadVertices[i] * radius + (float)postion.X;
-            quadVerticesBuffer[i + 1] = this.quadVertices[i + 1] * radius + (float)postion.Y;
+            quadVerticesBuffer[i] = this.quadVertices[i] * radius + (float)position.X;
+            quadVerticesBuffer[i + 1] = this.quadVertices[i + 1] * radius + (float)position.Y;
             quadVerticesBuffer[i + 4] = sensor;
         }
         // The cell is chosen by the quad's lower-left corner, not by its centre.

@@ -51,22 +51,22 @@ internal static class VehicleDraw
 
         // Meshes and materials are paired by index, so the first child must have at least as many
         // materials as meshes.
-        for (int i = 0; i < nodeData.Childern[0].Meshes.Count; i++)
+        for (int i = 0; i < nodeData.Children[0].Meshes.Count; i++)
         {
-            VertexArray meshvertexArray = MeshToVertexArray(nodeData.Childern[0].Meshes[i]);
+            VertexArray meshVertexArray = MeshToVertexArray(nodeData.Children[0].Meshes[i]);
 
-            Tuple<VertexArray, MaterialData> model = new Tuple<VertexArray, MaterialData>(meshvertexArray, nodeData.Childern[0].Materials[i]);
+            Tuple<VertexArray, MaterialData> model = new Tuple<VertexArray, MaterialData>(meshVertexArray, nodeData.Children[0].Materials[i]);
 
             tractorModel.Add(model);
         }
 
         nodeData = ResourceLoader.LoadModel("Assets/Arrow.gltf");
-        VertexArray vertexArray = MeshToVertexArray(nodeData.Childern[0].Meshes[0]);
-        arrowModel = new Tuple<VertexArray, MaterialData>(vertexArray, nodeData.Childern[0].Materials[0]);
+        VertexArray vertexArray = MeshToVertexArray(nodeData.Children[0].Meshes[0]);
+        arrowModel = new Tuple<VertexArray, MaterialData>(vertexArray, nodeData.Children[0].Materials[0]);
 
         nodeData = ResourceLoader.LoadModel("Assets/Implement.gltf");
-        vertexArray = MeshToVertexArray(nodeData.Childern[0].Meshes[0]);
-        sectionModel = new Tuple<VertexArray, MaterialData>(vertexArray, nodeData.Childern[0].Materials[0]);
+        vertexArray = MeshToVertexArray(nodeData.Children[0].Meshes[0]);
+        sectionModel = new Tuple<VertexArray, MaterialData>(vertexArray, nodeData.Children[0].Materials[0]);
 
         //Create the sprayer vfx
         Vector3[] positions =
@@ -192,9 +192,9 @@ internal static class VehicleDraw
                     {
                         // The vehicle's scale is dropped so a scaled vehicle does not stretch its
                         // sections; only position and rotation carry over.
-                        Transform carTrasnform = vehicle.Transform;
-                        carTrasnform.Scale = Vector3.One;
-                        objectShader.SetMatrix4f("model", implement.Value.Transform[i].Apply(carTrasnform).ToMatrix());
+                        Transform carTransform = vehicle.Transform;
+                        carTransform.Scale = Vector3.One;
+                        objectShader.SetMatrix4f("model", implement.Value.Transform[i].Apply(carTransform).ToMatrix());
                         // State must have at least as many entries as Transform. True draws green,
                         // false draws red.
                         if (implement.Value.State[i])
@@ -238,9 +238,9 @@ internal static class VehicleDraw
                 {
                     for (int i = 0; i < implement.Value.Transform.Length; i++)
                     {
-                        Transform carTrasnform = vehicle.Transform;
-                        carTrasnform.Scale = Vector3.One;
-                        meshShader.SetMatrix4f("model", implement.Value.Transform[i].Apply(carTrasnform).ToMatrix());
+                        Transform carTransform = vehicle.Transform;
+                        carTransform.Scale = Vector3.One;
+                        meshShader.SetMatrix4f("model", implement.Value.Transform[i].Apply(carTransform).ToMatrix());
                         if (implement.Value.State[i])
                         {
                             meshShader.SetVector4f("albedo", new Vector4(0.0f, 1.0f, 0f, 1.0f));

@@ -13,7 +13,7 @@ public class ResourceLoaderTests
         ResourceLoader.Init(typeof(Mapa3DLightComponent).Assembly);
 
         Assert.Contains("v_sensor", ResourceLoader.LoadText("Assets/legend.vs"));
-        NodeData node = Assert.Single(ResourceLoader.LoadModel("Assets/Pulverizador.gltf").Childern);
+        NodeData node = Assert.Single(ResourceLoader.LoadModel("Assets/Pulverizador.gltf").Children);
         // One primitive a colour, paired by index as VehicleDraw reads them.
         Assert.Equal(2, node.Meshes.Count);
         Assert.Equal(new Vector4(0.6f, 0.6f, 0.6f, 1), node.Materials[1].Albedo);
@@ -49,7 +49,7 @@ public class ResourceLoaderTests
              "meshes":[{"primitives":[{"attributes":{"POSITION":0,"NORMAL":1},"indices":2,"material":0},{"attributes":{"POSITION":4},"indices":3,"material":0}]}]}
             """);
 
-        List<MeshData> meshes = ResourceLoader.LoadModel("Mapa3DLight.Tests/Shared.gltf").Childern[0].Meshes;
+        List<MeshData> meshes = ResourceLoader.LoadModel("Mapa3DLight.Tests/Shared.gltf").Children[0].Meshes;
 
         Assert.Equal(new[] { new Vector3(0, 10, 20), new Vector3(1, 11, 21), new Vector3(2, 12, 22) }, meshes[0].Vertices.Select(v => v.Position));
         Assert.Equal(new[] { new Vector3(0, 1, 0), new Vector3(0, 1, 1), new Vector3(0, 1, 2) }, meshes[0].Vertices.Select(v => v.Normal));

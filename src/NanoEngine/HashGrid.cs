@@ -58,7 +58,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 	/// Maps the packed cell coordinate to a position in cells. Cells are never removed, so these
 	/// positions stay valid.
 	/// </summary>
-	private Dictionary<int, int> telemetries = new Dictionary<int, int>();
+	private Dictionary<int, int> cellIndices = new Dictionary<int, int>();
 	private List<GridCell> cells = new List<GridCell>();
 	private HashSet<int> updateCell = new HashSet<int>();
 	private BufferLayout bufferLayout;
@@ -113,7 +113,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 		// Adicionar o par (vertices, indices) à célula correspondente
 		lock (gridLock) // Acquire the lock
 		{
-			if (telemetries.TryGetValue(hashKey, out int key))
+			if (cellIndices.TryGetValue(hashKey, out int key))
 			{
 				GridCell cell = cells[key];
 				cell.Pending.Add(new PendingAdd { Vertices = vertices, Indices = indices });
@@ -126,7 +126,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 			else
 			{
                 int newKey = cells.Count;
-                telemetries[hashKey] = newKey;
+                cellIndices[hashKey] = newKey;
 
 				GridCell gridCell = new GridCell();
 				gridCell.Pending.Add(new PendingAdd { Vertices = vertices, Indices = indices });
@@ -154,7 +154,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 			int hashKey = HashCoordinate(cellX, cellY);
 
 			// Adicionar o par (vertices, indices) à célula correspondente
-			if (telemetries.TryGetValue(hashKey, out int key))
+			if (cellIndices.TryGetValue(hashKey, out int key))
 			{
 				if (cells[key].ImmutableGPUVector == null)
 				{
@@ -190,7 +190,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 			// Calcular o índice da célula no vetor de células
 			int hashKey = HashCoordinate(cellX, cellY);
 
-			if (telemetries.TryGetValue(hashKey, out int key))
+			if (cellIndices.TryGetValue(hashKey, out int key))
 			{
 				return cells[key].IndexOffset;
 			}
@@ -206,7 +206,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             int cellX = (int)MathF.Floor((x + size) / (2 * size));
             int cellY = (int)MathF.Floor((y + size) / (2 * size));
 
-            return telemetries.ContainsKey(HashCoordinate(cellX, cellY));
+            return cellIndices.ContainsKey(HashCoordinate(cellX, cellY));
         }
     }
 
@@ -224,7 +224,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             
 			// Calcular o índice da célula no vetor de células
 
-			return cells[telemetries[HashCoordinate(cellX, cellY)]].ImmutableGPUVector == null ? null : cells[telemetries[HashCoordinate(cellX, cellY)]].ImmutableGPUVector!.GetVertexArray();
+			return cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector == null ? null : cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector!.GetVertexArray();
 		}
 	}
 
@@ -241,7 +241,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             int cellY = (int)MathF.Floor((y + size) / (2 * size));
 
 			// Calcular o índice da célula no vetor de células
-			uint indexCount = cells[telemetries[HashCoordinate(cellX, cellY)]].ImmutableGPUVector == null ? 0 : cells[telemetries[HashCoordinate(cellX, cellY)]].ImmutableGPUVector!.IndicesCount();
+			uint indexCount = cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector == null ? 0 : cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector!.IndicesCount();
 			return indexCount;
 		}
 	}

@@ -11,7 +11,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine;
 /// AddEmitterData use it directly. Init runs only once until Deinit.
 /// </summary>
 public static class ParticleSystem {
-  private static bool initalized;
+  private static bool initialized;
 
   private static Shader particleShader;
   private static Shader particleRenderShader;
@@ -19,8 +19,8 @@ public static class ParticleSystem {
   private static List<EmitterData> emitters;
 
   public static void Init() {
-    if(!initalized) {
-      initalized = true;
+    if(!initialized) {
+      initialized = true;
       emitters = new();
       // This is enabled once here and never disabled, so it stays on for all later drawing in the
       // context.
@@ -34,8 +34,8 @@ public static class ParticleSystem {
   /// The emitter list is kept. A later Init replaces it with an empty one.
   /// </summary>
   public static void Deinit() {
-    if(initalized) {
-      initalized = false;
+    if(initialized) {
+      initialized = false;
       UnloadShaders();
     }
   }

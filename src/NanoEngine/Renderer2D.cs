@@ -12,27 +12,27 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine;
 /// </summary>
 internal sealed class Renderer2D {
   private struct RectVertex {
-    public Vector3 Postion;
+    public Vector3 Position;
     public Vector4 Color;
     public Vector2 UV;
     public int TextureID;
 
     public RectVertex(Vector3 position, Vector4 color, Vector2 uv, int textureID) {
-      Postion = position;
+      Position = position;
       Color = color;
       UV = uv;
       TextureID = textureID;
     }
   }
 
-  private static bool initalized;
+  private static bool initialized;
 
   /// <summary>
   /// 20000 rects need 80000 vertices (4 each) and 120000 indices (6 each).
   /// </summary>
   private static uint maxRects = 20000;
   private static uint maxRectVertices = maxRects * 4;
-  private static uint maxRectIncides = maxRects * 6;
+  private static uint maxRectIndices = maxRects * 6;
 
   /// <summary>
   /// This is scratch space that every DrawRect overwrites before copying it into the batch. The
@@ -80,11 +80,11 @@ internal sealed class Renderer2D {
   /// The vertex at y = 0 samples v = 1, so the image is flipped vertically relative to vertex
   /// order.
   /// </summary>
-  private static Vector2[] deufaultTextureCoordinates = { new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0) };
+  private static Vector2[] defaultTextureCoordinates = { new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 0) };
 
   public static unsafe void Init() {
-    if(!initalized) {
-      initalized = true;
+    if(!initialized) {
+      initialized = true;
       rectBatchShader = new Shader(ResourceLoader.LoadText("Assets/ui.vs"), ResourceLoader.LoadText("Assets/ui.fs"));
 
       BufferLayout rLayout = new BufferLayout(
@@ -93,7 +93,7 @@ internal sealed class Renderer2D {
         new LayoutElement(DataType.Vector2f, "v_texCoord"),
         new LayoutElement(DataType.Int, "v_textureID"));
 
-      rectBatch = new Batch(maxRectVertices, maxRectIncides, rLayout, Primitive.Triangle);
+      rectBatch = new Batch(maxRectVertices, maxRectIndices, rLayout, Primitive.Triangle);
       rectBatch.SetShader(rectBatchShader);
 
       // A 1x1 texel with all bits set is opaque white. Plain colour rects take the same textured
@@ -105,8 +105,8 @@ internal sealed class Renderer2D {
   }
 
   public static void Shutdown() {
-    if(initalized) {
-      initalized = false;
+    if(initialized) {
+      initialized = false;
 
       rectBatchShader?.Dispose();
       rectBatchShader = null;
@@ -143,7 +143,7 @@ internal sealed class Renderer2D {
   }
 
   public static void DrawRect(Vector2 position, Vector2 size, Vector4 color) {
-    DrawRect(position, size, color, whiteTexture, deufaultTextureCoordinates);
+    DrawRect(position, size, color, whiteTexture, defaultTextureCoordinates);
   }
 
   public static void DrawRect(Vector2 position, Vector2 size, SubTexture texture, Vector4 tintColor) {
@@ -161,22 +161,22 @@ internal sealed class Renderer2D {
     int textureID = rectBatch.AddTexture(texture);
     Transform trans = new Transform(new Vector3(position.X, position.Y, 0), Quaternion.Identity, new Vector3(size.X, size.Y, 1));
 
-    rectVertices[0].Postion = trans.ApplyPoint(bottomCenterverticesPosition[0]);
+    rectVertices[0].Position = trans.ApplyPoint(bottomCenterverticesPosition[0]);
     rectVertices[0].Color = color;
     rectVertices[0].UV = textureCoordinates[0];
     rectVertices[0].TextureID = textureID;
 
-    rectVertices[1].Postion = trans.ApplyPoint(bottomCenterverticesPosition[1]);
+    rectVertices[1].Position = trans.ApplyPoint(bottomCenterverticesPosition[1]);
     rectVertices[1].Color = color;
     rectVertices[1].UV = textureCoordinates[1];
     rectVertices[1].TextureID = textureID;
 
-    rectVertices[2].Postion = trans.ApplyPoint(bottomCenterverticesPosition[2]);
+    rectVertices[2].Position = trans.ApplyPoint(bottomCenterverticesPosition[2]);
     rectVertices[2].Color = color;
     rectVertices[2].UV = textureCoordinates[2];
     rectVertices[2].TextureID = textureID;
 
-    rectVertices[3].Postion = trans.ApplyPoint(bottomCenterverticesPosition[3]);
+    rectVertices[3].Position = trans.ApplyPoint(bottomCenterverticesPosition[3]);
     rectVertices[3].Color = color;
     rectVertices[3].UV = textureCoordinates[3];
     rectVertices[3].TextureID = textureID;

@@ -125,7 +125,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                 global::GlTFLoader.Schema.Buffer buffer =  model.Buffers[i];
                 buffers.Add(File.ReadAllBytes(Path.Combine(sceneDirectory,buffer.Uri)));
             }
-            NodeData sceneData = ParseScane(model,buffers);
+            NodeData sceneData = ParseScene(model,buffers);
             return sceneData;
         }
 
@@ -133,12 +133,12 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         /// <summary>
         /// Only the first scene is read. A file with no scenes throws on Scenes[0].
         /// </summary>
-        private static NodeData ParseScane(Gltf gltf,List<byte[]> buffers) {
+        private static NodeData ParseScene(Gltf gltf,List<byte[]> buffers) {
             NodeData sceneData = new NodeData(gltf.Scenes[0].Name);
             for (int i = 0; i < gltf.Scenes[0].Nodes.Length;i++) {
                 NodeData nodeData = ParseSceneTree(gltf,gltf.Nodes[gltf.Scenes[0].Nodes[i]],buffers);
                 nodeData.Parent = sceneData;
-                sceneData.Childern.Add(nodeData);
+                sceneData.Children.Add(nodeData);
             }
             return sceneData;
         }
@@ -155,7 +155,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                 {
                     NodeData topNode = ParseSceneTree(gltf, gltf.Nodes[node.Children[i]], buffers);
                     topNode.Parent = nodeData;
-                    nodeData.Childern.Add(topNode);
+                    nodeData.Children.Add(topNode);
                 }
             }
 

@@ -23,7 +23,7 @@ public struct MaterialData {
 }
 
 /// <summary>
-/// Parent and Childern are not linked automatically. Code that adds a child must set its Parent
+/// Parent and Children are not linked automatically. Code that adds a child must set its Parent
 /// too.
 /// </summary>
 public class NodeData {
@@ -32,11 +32,11 @@ public class NodeData {
   public List<MeshData> Meshes;
   public List<MaterialData> Materials;
   public NodeData? Parent;
-  public List<NodeData> Childern;
+  public List<NodeData> Children;
 
   public NodeData(string name) {
     Name = name;
-    Childern = new();
+    Children = new();
 
     Materials = new();
     Meshes = new();

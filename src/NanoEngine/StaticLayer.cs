@@ -34,7 +34,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                 blockDistance = (int)MathF.Ceiling((value - 2.0f * hashGrid.HalfSize) / (4 * hashGrid.HalfSize));
             }
         }
-        public int BlockDistante {
+        public int BlockDistance {
             get {
                 return blockDistance;
             }
@@ -108,7 +108,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         public void SetShader(Shader shader) {
             this.shader = shader;
         }
-        public void SetBatach(Batch batch) {
+        public void SetBatch(Batch batch) {
             this.batch = batch;
         }
 
@@ -150,14 +150,14 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             hashGrid.Add(vertices,indices);
         }
 
-        public void Add(Point2D postion,float radius,float sensor) {
+        public void Add(Point2D position,float radius,float sensor) {
             Debug.Assert(layerType == LayerType.COLOR, "Adicinonando poligonos em layer de circulo");
 
             float[] data = new float[quadVertices.Length];
             for (int i = 0; i < quadVertices.Length; i += 5)
             {
-                data[i] = quadVertices[i] * radius + (float)postion.X;
-                data[i + 1] = quadVertices[i + 1] * radius + (float)postion.Y;
+                data[i] = quadVertices[i] * radius + (float)position.X;
+                data[i + 1] = quadVertices[i + 1] * radius + (float)position.Y;
                 data[i + 2] = quadVertices[i + 2];
                 data[i + 3] = quadVertices[i + 3];
                 data[i + 4] = sensor;
