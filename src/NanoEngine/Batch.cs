@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.Diagnostics.CodeAnalysis;
 using System.Numerics;
 using Silk.NET.OpenGLES;
 
@@ -81,7 +80,7 @@ public unsafe class Batch: IDisposable
     /// With a null layout the stride stays 0, which leaves the buffers empty and every size check
     /// failing.
     /// </summary>
-    public Batch([AllowNull] uint vertexCount,[AllowNull] uint indexCount, [AllowNull] BufferLayout? bufferLayout, [AllowNull] Primitive primitive)
+    public Batch(uint vertexCount, uint indexCount, BufferLayout? bufferLayout, Primitive primitive)
     {
         
         //Use DynamicDraw for mesh we want to update frequently.
@@ -112,7 +111,7 @@ public unsafe class Batch: IDisposable
     /// <summary>
     /// Builds a batch with no index buffer. maxIndexSize stays 0, so any index data fails HasSpace.
     /// </summary>
-    public Batch([AllowNull] uint vertexCount, [AllowNull] BufferLayout? bufferLayout, [AllowNull] Primitive primitive)
+    public Batch(uint vertexCount, BufferLayout? bufferLayout, Primitive primitive)
     {
         if(bufferLayout != null)
             vertexStride = bufferLayout.GetStride();

@@ -119,8 +119,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 				cell.Pending.Add(new PendingAdd { Vertices = vertices, Indices = indices });
 				// Assumes 4-byte floats: the number of bytes divided by the stride gives the
 				// number of vertices. Example: 24 floats with a 32 byte stride is 3 vertices.
-				cell.IndexOffset += (uint)((vertices.Length * 4) / bufferLayout.GetStride());
-				cells[key] = cell;
+				cell.IndexOffset += (uint)((vertices.Length * sizeof(float)) / bufferLayout.GetStride());
 				updateCell.Add(key);
 			}
 			else
@@ -130,7 +129,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 
 				GridCell gridCell = new GridCell();
 				gridCell.Pending.Add(new PendingAdd { Vertices = vertices, Indices = indices });
-				gridCell.IndexOffset += (uint)((vertices.Length * 4) / bufferLayout.GetStride());
+				gridCell.IndexOffset += (uint)((vertices.Length * sizeof(float)) / bufferLayout.GetStride());
 				cells.Add(gridCell);
 				updateCell.Add(newKey);
 			}
@@ -160,9 +159,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 				{
 					uint vertexBufferSize = baseMemorySize * sizeof(float);
 					uint indexBufferSize = baseMemorySize * 6;
-					GridCell cell = cells[key];
-					cell.ImmutableGPUVector = new ImmutableGPUVector(vertexBufferSize, indexBufferSize, bufferLayout, Primitive.Triangle);
-					cells[key] = cell;
+					cells[key].ImmutableGPUVector = new ImmutableGPUVector(vertexBufferSize, indexBufferSize, bufferLayout, Primitive.Triangle);
 				}
 
 				// Pin the managed arrays so the GPU buffer code can read from a stable address.
@@ -224,7 +221,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             
 			// Calcular o índice da célula no vetor de células
 
-			return cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector == null ? null : cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector!.GetVertexArray();
+			return cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector?.GetVertexArray();
 		}
 	}
 
@@ -241,8 +238,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             int cellY = (int)MathF.Floor((y + size) / (2 * size));
 
 			// Calcular o índice da célula no vetor de células
-			uint indexCount = cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector == null ? 0 : cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector!.IndicesCount();
-			return indexCount;
+			return cells[cellIndices[HashCoordinate(cellX, cellY)]].ImmutableGPUVector?.IndicesCount() ?? 0;
 		}
 	}
 

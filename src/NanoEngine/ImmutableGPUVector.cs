@@ -69,9 +69,8 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 		if (indexSize + size > maxIndexSize)
 		{
                     while (indexSize + size > maxIndexSize)
-                        maxIndexSize += baseIndexCount * 4u;
-                    uint realIndexCount = (uint)maxIndexSize / 4u;
-                    vertexArray!.ReallocIndices(realIndexCount);
+                        maxIndexSize += baseIndexCount * sizeof(uint);
+                    vertexArray!.ReallocIndices(maxIndexSize / sizeof(uint));
 		}
                 indexBuffer!.SetData(data, size, (int)indexSize);
 		indexSize += size;
@@ -82,8 +81,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 	/// </summary>
 	public void Draw()
 	{
-		uint indexCount = indexSize / 4;
-		RendererCommand.Draw(vertexArray!, vertexArray!.HasIndexBuffer() ? indexCount : vertexSize / vertexStride);
+		RendererCommand.Draw(vertexArray!, vertexArray!.HasIndexBuffer() ? indexSize / sizeof(uint) : vertexSize / vertexStride);
 	}
 
 	public uint VerticesCount() 
@@ -93,7 +91,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 	
 	public uint IndicesCount() 
     { 
-		return indexSize / 4; 
+		return indexSize / sizeof(uint); 
 	}
 	
 	public VertexArray GetVertexArray()
@@ -141,7 +139,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
         uint currentIndexSize = indexSize;
 
         // Reset the vertex and index buffers
-        Initialize(maxVertexSize / vertexStride, maxIndexSize / 4, bufferLayout, primitive);
+        Initialize(maxVertexSize / vertexStride, maxIndexSize / sizeof(uint), bufferLayout, primitive);
 
 		//restore vertex and index buffer
 
@@ -172,7 +170,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 			vertexStride = bufferLayout.GetStride();
 	
 		maxVertexSize = vertexCount * vertexStride;
-		maxIndexSize = indexCount * 4;
+		maxIndexSize = indexCount * sizeof(uint);
 
 		vertexBuffer = new VertexBuffer(vertexCount * vertexStride, Buffer.Type.DynamicDraw, bufferLayout);
 		vertexArray = new VertexArray(primitive);
@@ -181,7 +179,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
 		// An index count of zero means no index buffer, and the buffer then draws by vertex count.
 		if (indexCount != 0)
 		{
-			indexBuffer = new IndexBuffer(indexCount * 4, Buffer.Type.DynamicDraw);
+			indexBuffer = new IndexBuffer(indexCount * sizeof(uint), Buffer.Type.DynamicDraw);
 			vertexArray.SetIndexBuffer(indexBuffer);
 		}
 		

@@ -79,7 +79,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
                 // from the same byte array. For that reason the array is allocated pinned, so it
                 // never moves, and stored in FontData.Data along with Info.
                 fixed(byte* dataPtr = data) {
-                    var iHersla = StbTrueType.stbtt_InitFont(info, dataPtr, 0);
+                    StbTrueType.stbtt_InitFont(info, dataPtr, 0);
                 }
             }
             int ascent, descent, lineGap;

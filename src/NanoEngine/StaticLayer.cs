@@ -169,7 +169,7 @@ namespace Solribex.Apresentacao.Mapa3DLight.Avalonia.NanoEngine
             {
                 inds[i] = quadIndices[i] + offset;
                 // The value 65535 is excluded by the assert.
-                Debug.Assert(inds[i] != 65535, "Indice exige tamanho maior do que 16 bits");
+                Debug.Assert(inds[i] != ushort.MaxValue, "Indice exige tamanho maior do que 16 bits");
             }
             hashGrid.Add(data, inds);
         }
